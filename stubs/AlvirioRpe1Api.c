@@ -58,6 +58,15 @@ static int checkSession(int sessionId)
     return (session != 0 && sessionId == session) ? SUCCESS : ERR_HANDLE;
 }
 
+/* The printer takes output only while it answers. */
+static int checkOutput(int sessionId)
+{
+    int ret = checkSession(sessionId);
+    if (ret == SUCCESS && (statusWord & ASB_NO_RESPONSE))
+        return ERR_OFFLINE;
+    return ret;
+}
+
 static void setStatus(uint32_t status)
 {
     int changed = status != statusWord;
@@ -152,11 +161,9 @@ int RpUnlockPrinter(int sessionId)
 
 int RpDirectIOEx(int sessionId, uint32_t writeLength, const unsigned char *cmd, uint32_t *readLength, unsigned char *data, uint32_t timeout, int readFlag, unsigned char option)
 {
-    int ret = checkSession(sessionId);
+    int ret = checkOutput(sessionId);
     if (ret != SUCCESS)
         return ret;
-    if (statusWord & ASB_NO_RESPONSE)
-        return ERR_OFFLINE;
     loopback(cmd, writeLength, readLength, data, readFlag);
     return SUCCESS;
 }
@@ -259,11 +266,9 @@ int RpGetPrnCapability(int sessionId, unsigned char id, unsigned char *readLengt
 
 int RpOpenDrawer(int sessionId, unsigned char drawer, unsigned char pulse)
 {
-    int ret = checkSession(sessionId);
+    int ret = checkOutput(sessionId);
     if (ret != SUCCESS)
         return ret;
-    if (statusWord & ASB_NO_RESPONSE)
-        return ERR_OFFLINE;
     if ((drawer != 1 && drawer != 2) || pulse < 1 || pulse > 8)
         return ERR_PARAM;
     setStatus(statusWord | ASB_DRAWER_KICK);
@@ -272,11 +277,9 @@ int RpOpenDrawer(int sessionId, unsigned char drawer, unsigned char pulse)
 
 int RpSendDataFileW(int sessionId, const uint16_t *fileName)
 {
-    int ret = checkSession(sessionId);
+    int ret = checkOutput(sessionId);
     if (ret != SUCCESS)
         return ret;
-    if (statusWord & ASB_NO_RESPONSE)
-        return ERR_OFFLINE;
 
     /* The UTF-16 file name becomes the UTF-8 path that fopen takes. */
     size_t inLeft = length16(fileName) * 2, outLeft = inLeft * 2 + 1;
@@ -304,11 +307,9 @@ int RpSendDataFileW(int sessionId, const uint16_t *fileName)
 
 int RpDirectSendReadW(int sessionId, const uint16_t *cmdName, const uint16_t *readType, uint32_t *readLength, unsigned char *data, uint32_t timeout, int readFlag)
 {
-    int ret = checkSession(sessionId);
+    int ret = checkOutput(sessionId);
     if (ret != SUCCESS)
         return ret;
-    if (statusWord & ASB_NO_RESPONSE)
-        return ERR_OFFLINE;
     size_t n = length16(cmdName);
     if (n == 0)
         return ERR_PARAM;
