@@ -29,7 +29,7 @@ namespace NorreTec
         /// failure even after later calls succeed.
         /// </summary>
         ErrorCode lastError = ErrorCode.SUCCESS;
-        private object syncObject = new object();
+        private static object syncObject = new object();
 
         /// <summary>
         /// This reads the static session id, so every instance reports valid once any instance has

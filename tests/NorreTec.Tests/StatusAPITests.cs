@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Runtime.InteropServices;
 using System.Text;
+using System.Threading;
 using NorreTec;
 using Xunit;
 
@@ -56,6 +57,22 @@ namespace NorreTec.Tests
             Assert.Equal(ErrorCode.SUCCESS, other.OpenMonPrinter(OpenType.TYPE_PRINTER, "Test printer"));
             Assert.True(other.IsValid);
             Assert.Equal(ErrorCode.ERR_NO_PRINTER, other.LastError);
+            Assert.Equal(ErrorCode.SUCCESS, other.CloseMonPrinter());
+
+            // Two instances opening at once get one session between them.
+            for (int n = 0; n < 1000; n++)
+            {
+                StatusAPI first = new StatusAPI(), second = new StatusAPI();
+                Barrier start = new Barrier(2);
+                ErrorCode secondResult = ErrorCode.SUCCESS;
+                Thread thread = new Thread(() => { start.SignalAndWait(); secondResult = second.OpenMonPrinter(OpenType.TYPE_PRINTER, "Test printer"); });
+                thread.Start();
+                start.SignalAndWait();
+                ErrorCode firstResult = first.OpenMonPrinter(OpenType.TYPE_PRINTER, "Test printer");
+                thread.Join();
+                Assert.Equal(ErrorCode.ERR_OPENED, (ErrorCode)Math.Min((int)firstResult, (int)secondResult));
+                Assert.Equal(ErrorCode.SUCCESS, first.CloseMonPrinter());
+            }
         }
 
         [Fact]
