@@ -63,7 +63,7 @@ namespace NorreTec
         public ASB Status {
             get {
 
-                UInt32 status = new UInt32();
+                UInt32 status = 0;
 
                 try
                 {
@@ -744,7 +744,7 @@ namespace NorreTec
                 }
                 else
                 {
-                    ret = (ErrorCode)DllLoad.RpGetProperty(sessionId, devmode, id, (IntPtr)0, ref size);
+                    ret = (ErrorCode)DllLoad.RpGetProperty(sessionId, devmode, id, IntPtr.Zero, ref size);
                 }
 
                 if (ret != ErrorCode.SUCCESS)
@@ -781,7 +781,7 @@ namespace NorreTec
                 }
                 else
                 {
-                    ret = (ErrorCode)DllLoad.RpSetProperty(sessionId, devmode, id, (IntPtr)0, ref size);
+                    ret = (ErrorCode)DllLoad.RpSetProperty(sessionId, devmode, id, IntPtr.Zero, ref size);
                 }
 
                 if (ret != ErrorCode.SUCCESS)
@@ -882,15 +882,15 @@ namespace NorreTec
 
                 if (readLength == 0 && writeData.Length == 0)
                 {
-                    ret = (ErrorCode)DllLoad.RpDirectIOEx(sessionId, (UInt32)writeData.Length, (IntPtr)0, ref readLength, (IntPtr)0, (UInt32)timeout, readFlag, option);
+                    ret = (ErrorCode)DllLoad.RpDirectIOEx(sessionId, (UInt32)writeData.Length, IntPtr.Zero, ref readLength, IntPtr.Zero, (UInt32)timeout, readFlag, option);
                 }
                 else if (readLength == 0)
                 {
-                    ret = (ErrorCode)DllLoad.RpDirectIOEx(sessionId, (UInt32)writeData.Length, hWriteBuff.AddrOfPinnedObject(), ref readLength, (IntPtr)0, (UInt32)timeout, readFlag, option);
+                    ret = (ErrorCode)DllLoad.RpDirectIOEx(sessionId, (UInt32)writeData.Length, hWriteBuff.AddrOfPinnedObject(), ref readLength, IntPtr.Zero, (UInt32)timeout, readFlag, option);
                 }
                 else if (writeData.Length == 0)
                 {
-                    ret = (ErrorCode)DllLoad.RpDirectIOEx(sessionId, (UInt32)writeData.Length, (IntPtr)0, ref readLength, hReadBuff.AddrOfPinnedObject(), (UInt32)timeout, readFlag, option);
+                    ret = (ErrorCode)DllLoad.RpDirectIOEx(sessionId, (UInt32)writeData.Length, IntPtr.Zero, ref readLength, hReadBuff.AddrOfPinnedObject(), (UInt32)timeout, readFlag, option);
                 }
                 else
                 {
@@ -935,7 +935,7 @@ namespace NorreTec
 
                 if (readLength == 0)
                 {
-                    ret = (ErrorCode)DllLoad.RpDirectSendReadW(sessionId, commandName, readType, ref readLength, (IntPtr)0, (UInt32)timeout, readFlag);
+                    ret = (ErrorCode)DllLoad.RpDirectSendReadW(sessionId, commandName, readType, ref readLength, IntPtr.Zero, (UInt32)timeout, readFlag);
                 }
                 else
                 {
