@@ -4,8 +4,7 @@ namespace NorreTec
     class DevInfo
     {
         /// <summary>
-        /// The DllImport attributes repeat this name as literals, so changing it here does not
-        /// change which library is loaded.
+        /// The DllImport attributes in DllLoad name the native driver through this constant.
         /// </summary>
         public const String DllFileName = "AlvirioRpe1Api.dll";
     }
